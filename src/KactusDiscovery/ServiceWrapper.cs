@@ -8,11 +8,9 @@ namespace KactusDiscovery
     /// </summary>
     public class ServiceWrapper<T>
     {
-        private ChannelFactory<T> factory;
-
         public ServiceWrapper(string valueA, string valueB)
         {
-            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
         }
