@@ -56,7 +56,8 @@ namespace AppServer
     }
 
     /// <summary>
-    /// Mono's fault replies carry no RelatesTo, so the client never matches them to its request.
+    /// Mono's fault replies carry no RelatesTo, so the client never matches them to its request;
+    /// and Mono can't write the empty fault code of a plain FaultException, so the code is given.
     /// </summary>
     public class ManejadorFallas : IErrorHandler
     {
