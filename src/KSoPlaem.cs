@@ -17,8 +17,8 @@ namespace KSoPlaemBD
     public class KSoPlaem : IKSoPlaem, Midas.IAppServer, IDisposable
     {
         /// <summary>
-        /// Replaced on every Set_Appserver and every reconnect. The channel it held before is not
-        /// closed here.
+        /// Replaced on every Set_Appserver and every reconnect. The channel it held before is
+        /// aborted first.
         /// </summary>
         private IAppServerService com;
         /// <summary>
@@ -572,7 +572,10 @@ namespace KSoPlaemBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
 
         }
