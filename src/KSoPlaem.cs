@@ -33,8 +33,8 @@ namespace KSoPlaemBD
         /// Kept so that InicializaServer can rebuild the channel with the same two values that were
         /// last given to Set_Appserver.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Servidor;
+        private string g_Puerto;
 
         #region METODOS MIDAS
 
@@ -564,19 +564,19 @@ namespace KSoPlaemBD
         }
 
         /// <summary>
-        /// valueA and valueB are passed as they are to ServiceWrapper, and the constructor
+        /// pStServidor and pStPuerto are passed as they are to ServiceWrapper, and the constructor
         /// arguments are stored for reconnects.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerService>(pStServidor, pStPuerto).Channel;
 
         }
 
@@ -591,7 +591,7 @@ namespace KSoPlaemBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
             // This calls the public ProgramLogin, so g_data_in is assigned again from itself.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) // me logueo
             {
