@@ -192,7 +192,7 @@ namespace KSoPlaemBD
             catch (TimeoutException ex)
             {
                 // This message is the fixed inactivity text and not the exception's own message.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -219,7 +219,7 @@ namespace KSoPlaemBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -246,7 +246,7 @@ namespace KSoPlaemBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -273,7 +273,7 @@ namespace KSoPlaemBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -300,7 +300,7 @@ namespace KSoPlaemBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -377,11 +377,11 @@ namespace KSoPlaemBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -403,11 +403,11 @@ namespace KSoPlaemBD
             catch (CommunicationException ex)
             {
                 // Joins the type name and the fixed inactivity text with two spaces between them.
-                throw new COMException(ex.GetType().FullName+"  "+Message);
+                throw new COMException(ex.GetType().FullName+"  "+MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -428,11 +428,11 @@ namespace KSoPlaemBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -457,11 +457,11 @@ namespace KSoPlaemBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  "+ Message);
+                throw new COMException(ex.GetType().FullName + "  "+ MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -484,11 +484,11 @@ namespace KSoPlaemBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -509,11 +509,11 @@ namespace KSoPlaemBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -604,7 +604,7 @@ namespace KSoPlaemBD
         /// Fixed text used as the message for most connection and timeout errors, in place of the
         /// exception's own text.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// A faulted channel must be aborted, because Close on a faulted WCF channel throws.
