@@ -473,9 +473,7 @@ namespace KSoPlaemBD
             try
             {
                 object[] objDatosIN = (object[])pDataIN;
-                int iResult;
-                iResult = com.GenerarRMT(objDatosIN);
-                return iResult;
+                return com.GenerarRMT(objDatosIN);
             }
             catch (FaultException ex)
             {
