@@ -113,7 +113,7 @@ namespace KSoPlaemBD
 
             object[] lmarrParams;
             // The contract wants object[]. A single value is wrapped, so 5 goes as { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 lmarrParams = (object[])Params;
             else
             {
